@@ -42,7 +42,7 @@ namespace ReportCAD
         /// record is absent or any step throws. Layers created before the throw stay in the
         /// drawing, because each one is committed in its own transaction.
         /// </summary>
-        public static bool TUC()
+        public static bool CreateFireLayers()
         {
             try
             {

@@ -6,7 +6,7 @@ namespace ReportCAD
 {
     /// <summary>
     /// Modeless dialog that keeps the 74 entries of the drawing's "ZLSZ" record, 8 cells each in the
-    /// order that BaseClass.TUC reads, and creates the fire layers from them.
+    /// order that BaseClass.CreateFireLayers reads, and creates the fire layers from them.
     /// </summary>
     public class FrmRow : Form
     {
@@ -59,7 +59,7 @@ namespace ReportCAD
 
         private void btnCreate_Click(object sender, EventArgs e)
         {
-            BaseClass.ed.WriteMessage(BaseClass.TUC() ? "\n消防图层已创建。" : "\n消防图层创建失败。");
+            BaseClass.ed.WriteMessage(BaseClass.CreateFireLayers() ? "\n消防图层已创建。" : "\n消防图层创建失败。");
         }
     }
 }

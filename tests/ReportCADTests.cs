@@ -44,7 +44,7 @@ namespace ReportCAD.Tests
         }
 
         [Fact]
-        public void TucCreatesTheMissingFireLayersOfTheRecord()
+        public void CreateFireLayersAddsTheMissingLayersOfTheRecord()
         {
             Database db = NewDrawing();
             ((LinetypeTable)db.LinetypeTableId.GetObject(OpenMode.ForWrite)).Add(new LinetypeTableRecord { Name = "DASHED" });
@@ -54,7 +54,7 @@ namespace ReportCAD.Tests
                 "其他", "0", "Other", "10", "20", "30", "DASHED", "25",
                 "消防文字", "0", "0", "10", "20", "30", "DASHED", "25");
 
-            Assert.True(BaseClass.TUC());
+            Assert.True(BaseClass.CreateFireLayers());
             LayerTableRecord text = Layer(db, "FireText");
             Assert.Equal("10,20,30", text.Color.ToString());
             Assert.Equal("DASHED", Linetype(text));
@@ -68,19 +68,19 @@ namespace ReportCAD.Tests
         }
 
         [Fact]
-        public void TucFailsWithoutARecordOnAShortOneAndOnABadFlag()
+        public void CreateFireLayersFailsWithoutARecordOnAShortOneAndOnABadFlag()
         {
             Database db = NewDrawing();
-            Assert.False(BaseClass.TUC());
+            Assert.False(BaseClass.CreateFireLayers());
             Assert.Single(Layers(db));
 
             Save(73 * 8);
-            Assert.False(BaseClass.TUC());
+            Assert.False(BaseClass.CreateFireLayers());
 
             Save(592,
                 "消防文字", "0", "Kept", "10", "20", "30", "Continuous", "25",
                 "消防填充", "x", "Lost", "10", "20", "30", "Continuous", "25");
-            Assert.False(BaseClass.TUC());
+            Assert.False(BaseClass.CreateFireLayers());
             Assert.NotNull(Layer(db, "Kept"));
             Assert.Null(Layer(db, "Lost"));
         }
@@ -140,10 +140,10 @@ namespace ReportCAD.Tests
             Save(592, "消防文字", "0", "FirstOnly", "10", "20", "30", "Continuous", "25");
             Database second = NewDrawing();
             Assert.Same(second, BaseClass.db);
-            Assert.False(BaseClass.TUC());
+            Assert.False(BaseClass.CreateFireLayers());
 
             Save(592, "消防文字", "0", "SecondOnly", "10", "20", "30", "Continuous", "25");
-            Assert.True(BaseClass.TUC());
+            Assert.True(BaseClass.CreateFireLayers());
             Assert.NotNull(Layer(second, "SecondOnly"));
             Assert.Null(Layer(first, "SecondOnly"));
             Assert.Null(Layer(first, "FirstOnly"));
