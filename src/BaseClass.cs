@@ -64,26 +64,26 @@ namespace ReportCAD
                     // line weight. For example, entry i = 2 starts at index 16, and its layer name
                     // is at 18. A record shorter than 74 × 8 = 592 values makes the indexing
                     // throw, and the catch then returns false.
-                    TypedValue[] tvsss = CY_data.AsArray();
-                    string yc = "";
+                    TypedValue[] values = CY_data.AsArray();
+                    string layerName = "";
                     int cscs = 0;
                     for (int i = 0; i < 74; i++)
                     {
                         // Only entries marked as fire text or fire hatch produce layers. Entries
                         // with any other marker are skipped.
-                        if (string.Compare(tvsss[i * 8].Value.ToString(), "消防文字") == 0)
+                        if (string.Compare(values[i * 8].Value.ToString(), "消防文字") == 0)
                         {
                             cscs++;
-                            bool bh = false;
+                            bool useColorIndex = false;
                             // A flag of 1 means the layer gets an index colour instead of the true
                             // RGB colour. The flag must parse as an integer, otherwise the whole
                             // run stops.
-                            if (int.Parse(tvsss[i * 8 + 1].Value.ToString()) == 1)
+                            if (int.Parse(values[i * 8 + 1].Value.ToString()) == 1)
                             {
-                                bh = true;
+                                useColorIndex = true;
                             }
-                            else { bh = false; }
-                            yc = tvsss[i * 8 + 2].Value.ToString();
+                            else { useColorIndex = false; }
+                            layerName = values[i * 8 + 2].Value.ToString();
                             // This is reset before each search, so a layer found for an earlier
                             // entry is not taken as found for this one.
                             layerId = ObjectId.Null;
@@ -92,31 +92,31 @@ namespace ReportCAD
                                 LayerTable lt = (LayerTable)trs.GetObject(db.LayerTableId, OpenMode.ForRead);
                                 foreach (ObjectId id in lt)
                                 {
-                                    LayerTableRecord rdc = (LayerTableRecord)trs.GetObject(id, OpenMode.ForRead);
+                                    LayerTableRecord layer = (LayerTableRecord)trs.GetObject(id, OpenMode.ForRead);
                                     // The names are compared with ==, which is an exact,
                                     // case-sensitive match. Only a missing layer is created. An
                                     // existing layer keeps its own colour, linetype and line
                                     // weight.
-                                    if (rdc.Name == yc) { layerId = id; }
+                                    if (layer.Name == layerName) { layerId = id; }
                                 }
                                 trs.Commit();
                             }
                             if (layerId == ObjectId.Null)
                             {
                                 //1 颜色 
-                                byte r = byte.Parse(tvsss[i * 8 + 3].Value.ToString());
-                                byte g = byte.Parse(tvsss[i * 8 + 4].Value.ToString());
-                                byte b = byte.Parse(tvsss[i * 8 + 5].Value.ToString());
-                                Color ys = Color.FromRgb(r, g, b);
-                                if (!bh)
+                                byte r = byte.Parse(values[i * 8 + 3].Value.ToString());
+                                byte g = byte.Parse(values[i * 8 + 4].Value.ToString());
+                                byte b = byte.Parse(values[i * 8 + 5].Value.ToString());
+                                Color color = Color.FromRgb(r, g, b);
+                                if (!useColorIndex)
                                 {
-                                    BaseClass.layerId = megData.CreateLayer(yc, (Color)ys, false);
+                                    BaseClass.layerId = megData.CreateLayer(layerName, (Color)color, false);
                                 }
                                 else
                                 {
                                     // With the flag set, the RGB colour is reduced to the colour
                                     // index the Color reports for it.
-                                    BaseClass.layerId = megData.CreateLayer(yc, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)ys.ColorIndex), false);
+                                    BaseClass.layerId = megData.CreateLayer(layerName, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)color.ColorIndex), false);
                                 }
                                 //2 更改图层属性
                                 using (var trs = db.TransactionManager.StartTransaction())
@@ -128,12 +128,12 @@ namespace ReportCAD
                                     ObjectId lineTypeId;
                                     LinetypeTable acLineTypeTbl;
                                     acLineTypeTbl = db.LinetypeTableId.GetObject(OpenMode.ForRead) as LinetypeTable;
-                                    string qwe = tvsss[i * 8 + 6].Value.ToString();
+                                    string linetypeName = values[i * 8 + 6].Value.ToString();
                                     // When the stored linetype is not loaded in this drawing, the
                                     // layer falls back to "Continuous".
-                                    if (acLineTypeTbl.Has(qwe))
+                                    if (acLineTypeTbl.Has(linetypeName))
                                     {
-                                        lineTypeId = acLineTypeTbl[qwe];
+                                        lineTypeId = acLineTypeTbl[linetypeName];
                                         mcbc.LinetypeObjectId = lineTypeId;
                                     }
                                     else { mcbc.LinetypeObjectId = acLineTypeTbl["Continuous"]; }
@@ -144,7 +144,7 @@ namespace ReportCAD
                                     // stand for ByLayer, ByBlock and Default. Any value not listed
                                     // below leaves the line weight that the layer was created
                                     // with.
-                                    double line = double.Parse(tvsss[i * 8 + 7].Value.ToString());
+                                    double line = double.Parse(values[i * 8 + 7].Value.ToString());
                                     if (line == -1)
                                     { mcbc.LineWeight = LineWeight.ByLayer; }
                                     else if (line == -2) { mcbc.LineWeight = LineWeight.ByBlock; }
@@ -178,38 +178,38 @@ namespace ReportCAD
                             }
                         }
 
-                        else if (string.Compare(tvsss[i * 8].Value.ToString(), "消防填充") == 0)
+                        else if (string.Compare(values[i * 8].Value.ToString(), "消防填充") == 0)
                         {
                             cscs++;
-                            bool bh = false;
-                            if (int.Parse(tvsss[i * 8 + 1].Value.ToString()) == 1) { bh = true; }
-                            else { bh = false; }
-                            yc = tvsss[i * 8 + 2].Value.ToString();
+                            bool useColorIndex = false;
+                            if (int.Parse(values[i * 8 + 1].Value.ToString()) == 1) { useColorIndex = true; }
+                            else { useColorIndex = false; }
+                            layerName = values[i * 8 + 2].Value.ToString();
                             layerId = ObjectId.Null;
                             using (var trs = db.TransactionManager.StartTransaction())
                             {
                                 LayerTable lt = (LayerTable)trs.GetObject(db.LayerTableId, OpenMode.ForRead);
                                 foreach (ObjectId id in lt)
                                 {
-                                    LayerTableRecord rdc = (LayerTableRecord)trs.GetObject(id, OpenMode.ForRead);
-                                    if (rdc.Name == yc) { layerId = id; }
+                                    LayerTableRecord layer = (LayerTableRecord)trs.GetObject(id, OpenMode.ForRead);
+                                    if (layer.Name == layerName) { layerId = id; }
                                 }
                                 trs.Commit();
                             }
                             if (layerId == ObjectId.Null)
                             {
                                 //1 颜色 
-                                byte r = byte.Parse(tvsss[i * 8 + 3].Value.ToString());
-                                byte g = byte.Parse(tvsss[i * 8 + 4].Value.ToString());
-                                byte b = byte.Parse(tvsss[i * 8 + 5].Value.ToString());
-                                Color ys = Color.FromRgb(r, g, b);
-                                if (!bh)
+                                byte r = byte.Parse(values[i * 8 + 3].Value.ToString());
+                                byte g = byte.Parse(values[i * 8 + 4].Value.ToString());
+                                byte b = byte.Parse(values[i * 8 + 5].Value.ToString());
+                                Color color = Color.FromRgb(r, g, b);
+                                if (!useColorIndex)
                                 {
-                                    layerId = megData.CreateLayer(yc, (Color)ys, false);
+                                    layerId = megData.CreateLayer(layerName, (Color)color, false);
                                 }
                                 else
                                 {
-                                    layerId = megData.CreateLayer(yc, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)ys.ColorIndex), false);
+                                    layerId = megData.CreateLayer(layerName, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)color.ColorIndex), false);
                                 }
                                 //2 更改图层属性
                                 using (var trs = db.TransactionManager.StartTransaction())
@@ -218,17 +218,17 @@ namespace ReportCAD
                                     ObjectId lineTypeId;
                                     LinetypeTable acLineTypeTbl;
                                     acLineTypeTbl = db.LinetypeTableId.GetObject(OpenMode.ForRead) as LinetypeTable;
-                                    string qwe = tvsss[i * 8 + 6].Value.ToString();
-                                    if (acLineTypeTbl.Has(qwe))
+                                    string linetypeName = values[i * 8 + 6].Value.ToString();
+                                    if (acLineTypeTbl.Has(linetypeName))
                                     {
-                                        lineTypeId = acLineTypeTbl[qwe];
+                                        lineTypeId = acLineTypeTbl[linetypeName];
                                         mcbc.LinetypeObjectId = lineTypeId;
                                     }
                                     else { mcbc.LinetypeObjectId = acLineTypeTbl["Continuous"]; }
 
                                     LinetypeTableRecord sax = (LinetypeTableRecord)trs.GetObject(mcbc.LinetypeObjectId, OpenMode.ForRead);
 
-                                    double line = double.Parse(tvsss[i * 8 + 7].Value.ToString());
+                                    double line = double.Parse(values[i * 8 + 7].Value.ToString());
                                     if (line == -1)
                                     { mcbc.LineWeight = LineWeight.ByLayer; }
                                     else if (line == -2) { mcbc.LineWeight = LineWeight.ByBlock; }
