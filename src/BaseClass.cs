@@ -57,23 +57,19 @@ namespace ReportCAD
                     // Without the named dictionary there is nothing to read, so no layer is
                     // touched.
                     if (!is_HasNamedDictionary("ZLSZ")) { return false; }
-                    ResultBuffer CY_data = new ResultBuffer();
-                    CY_data = GetXrecordinDictionary("ZLSZ");
                     // The record is read as fixed blocks of 8 values per entry: [0] marker, [1]
                     // colour flag, [2] layer name, [3..5] red, green, blue, [6] linetype name, [7]
                     // line weight. For example, entry i = 2 starts at index 16, and its layer name
                     // is at 18. A record shorter than 74 × 8 = 592 values makes the indexing
                     // throw, and the catch then returns false.
-                    TypedValue[] values = CY_data.AsArray();
+                    TypedValue[] values = GetXrecordinDictionary("ZLSZ").AsArray();
                     string layerName = "";
-                    int cscs = 0;
                     for (int i = 0; i < 74; i++)
                     {
                         // Only entries marked as fire text or fire hatch produce layers. Entries
                         // with any other marker are skipped.
                         if (string.Compare(values[i * 8].Value.ToString(), "消防文字") == 0)
                         {
-                            cscs++;
                             bool useColorIndex = false;
                             // A flag of 1 means the layer gets an index colour instead of the true
                             // RGB colour. The flag must parse as an integer, otherwise the whole
@@ -110,13 +106,13 @@ namespace ReportCAD
                                 Color color = Color.FromRgb(r, g, b);
                                 if (!useColorIndex)
                                 {
-                                    BaseClass.layerId = megData.CreateLayer(layerName, (Color)color, false);
+                                    layerId = megData.CreateLayer(layerName, color, false);
                                 }
                                 else
                                 {
                                     // With the flag set, the RGB colour is reduced to the colour
                                     // index the Color reports for it.
-                                    BaseClass.layerId = megData.CreateLayer(layerName, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)color.ColorIndex), false);
+                                    layerId = megData.CreateLayer(layerName, Color.FromColorIndex(ColorMethod.ByAci, color.ColorIndex), false);
                                 }
                                 //2 更改图层属性
                                 using (var trs = db.TransactionManager.StartTransaction())
@@ -137,8 +133,6 @@ namespace ReportCAD
                                         mcbc.LinetypeObjectId = lineTypeId;
                                     }
                                     else { mcbc.LinetypeObjectId = acLineTypeTbl["Continuous"]; }
-
-                                    LinetypeTableRecord sax = (LinetypeTableRecord)trs.GetObject(mcbc.LinetypeObjectId, OpenMode.ForRead);
 
                                     // The values are in hundredths of a millimetre. -1, -2 and -3
                                     // stand for ByLayer, ByBlock and Default. Any value not listed
@@ -180,7 +174,6 @@ namespace ReportCAD
 
                         else if (string.Compare(values[i * 8].Value.ToString(), "消防填充") == 0)
                         {
-                            cscs++;
                             bool useColorIndex = false;
                             if (int.Parse(values[i * 8 + 1].Value.ToString()) == 1) { useColorIndex = true; }
                             else { useColorIndex = false; }
@@ -205,11 +198,11 @@ namespace ReportCAD
                                 Color color = Color.FromRgb(r, g, b);
                                 if (!useColorIndex)
                                 {
-                                    layerId = megData.CreateLayer(layerName, (Color)color, false);
+                                    layerId = megData.CreateLayer(layerName, color, false);
                                 }
                                 else
                                 {
-                                    layerId = megData.CreateLayer(layerName, (Color)Color.FromColorIndex(ColorMethod.ByAci, (short)color.ColorIndex), false);
+                                    layerId = megData.CreateLayer(layerName, Color.FromColorIndex(ColorMethod.ByAci, color.ColorIndex), false);
                                 }
                                 //2 更改图层属性
                                 using (var trs = db.TransactionManager.StartTransaction())
@@ -225,8 +218,6 @@ namespace ReportCAD
                                         mcbc.LinetypeObjectId = lineTypeId;
                                     }
                                     else { mcbc.LinetypeObjectId = acLineTypeTbl["Continuous"]; }
-
-                                    LinetypeTableRecord sax = (LinetypeTableRecord)trs.GetObject(mcbc.LinetypeObjectId, OpenMode.ForRead);
 
                                     double line = double.Parse(values[i * 8 + 7].Value.ToString());
                                     if (line == -1)
